@@ -1,0 +1,7 @@
+namespace RENRILIO.Favourites.Models
+{
+    public class TestModel
+    {
+        public int Count { get; set; }
+    }
+}
