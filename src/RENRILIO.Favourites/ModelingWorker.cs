@@ -23,7 +23,7 @@ namespace RENRILIO.Favourites.Services
             this.umkbAsync = umkbAsync;
         }
 
-        #region STATIC!
+        #region Static helpers
 
         /// <summary>
         /// Словарь для сопоставления полей реквеста с именами атрибутов 
@@ -62,19 +62,19 @@ namespace RENRILIO.Favourites.Services
         /// <summary>
         /// Превращает id в Lib пару
         /// </summary>
-        private static uint[] GetLibId(ulong IdLibNewF)
+        private static uint[] GetLibId(ulong compositeId)
         {
             var units = new uint[2];
 
-            units[0] = (uint)(IdLibNewF % 10000);
-            units[1] = (uint)((IdLibNewF - units[0]) / 10000);
+            units[0] = (uint)(compositeId % 10000);
+            units[1] = (uint)((compositeId - units[0]) / 10000);
             return units;
         }
 
-        private static bool GetLibId(string IdLibNewF, out uint[] res)
+        private static bool GetLibId(string compositeId, out uint[] res)
         {
             res = new uint[2];
-            if (ulong.TryParse(IdLibNewF, out var q))
+            if (ulong.TryParse(compositeId, out var q))
             {
                 res = GetLibId(q);
                 return true;
@@ -100,7 +100,7 @@ namespace RENRILIO.Favourites.Services
             return Pat.name;
         }
 
-        #endregion STATIC!
+        #endregion Static helpers
 
         #region Create Patient
 
@@ -228,8 +228,8 @@ namespace RENRILIO.Favourites.Services
 
             var red = await umkbAsync.Modeling(req);
 
-            var Alert = new Alert();
-            ful.Alert = Alert;
+            var alert = new Alert();
+            ful.Alert = alert;
 
             if (red.Result != null && red.Result.Logs != null)
             {
@@ -244,22 +244,22 @@ namespace RENRILIO.Favourites.Services
                 if (!string.IsNullOrEmpty(Id))
                 {
                     patient.id = Id;
-                    Alert.Ok();
+                    alert.Ok();
                 }
                 else
                 {
-                    Alert.BadRequest("Some in modelling-core not working: " + red.Result.Coment, true);
+                    alert.BadRequest("Some in modelling-core not working: " + red.Result.Coment, true);
                 }
             }
             else
             {
-                Alert.BadRequest("Some in modelling-core not working: " + red.Result?.Coment, true);
+                alert.BadRequest("Some in modelling-core not working: " + red.Result?.Coment, true);
             }
 
             return ful;
         }
 
-        private async Task<IResult<Patient>> RenamePatient(Patient patient, int user, bool rebuldname = true)
+        private async Task<IResult<Patient>> RenamePatient(Patient patient, int user, bool rebuildName = true)
         {
             FavouritesResult<Patient> ful = new FavouritesResult<Patient>();
 
@@ -271,7 +271,7 @@ namespace RENRILIO.Favourites.Services
             var q = IdConverter.ParseUlongId(patient.id);
             var lib = q.lib;
             var id = q.id;
-            if (rebuldname)
+            if (rebuildName)
             {
                 req.Modeling.Add(ModelingHelper.CrNewNamesStrong(lib, id.ToString(), MakeName(patient), "name", "ru", "add", 3));
             }
@@ -579,12 +579,12 @@ namespace RENRILIO.Favourites.Services
                         }
                         else
                         {
-                            if (Cr.id != null && GetLibId(Cr.id, out var patiendId))
+                            if (Cr.id != null && GetLibId(Cr.id, out var patientId))
                             {
                                 
 
                                     Cr.clinic = cliId[1].ToString();
-                                Cr.id = patiendId[1].ToString();
+                                Cr.id = patientId[1].ToString();
                                 if (Cr.creatorsCode != null && Cr.creatorsCode != string.Empty)
                                     {
                                     FieldsUMKB Emp = new FieldsUMKB()
@@ -595,7 +595,7 @@ namespace RENRILIO.Favourites.Services
                                     };
                                     var EmpInClinic = Emp.BelAddInverse(cliId[1], null, (ushort)cliId[0], 97, 9113, ref Number);
 
-                                    var PatInEmp = Emp.BelAdd(patiendId[1], null,(ushort) patiendId[0], 97, 9113, ref Number);
+                                    var PatInEmp = Emp.BelAdd(patientId[1], null,(ushort) patientId[0], 97, 9113, ref Number);
                                     req.Modeling.AddRange(new List<FieldsUMKB>() { Emp, EmpInClinic, PatInEmp });
                                     if (Cr.creatorsName != null)
                                         {
@@ -667,7 +667,7 @@ namespace RENRILIO.Favourites.Services
         }
 
 
-        #region ss
+        #region Public operations
         /// <summary>
         /// Операция создания пациента для патрона.
         /// </summary>
@@ -694,6 +694,6 @@ namespace RENRILIO.Favourites.Services
             var id = UMKBCoreAPI.Assistance.IdConverter.ParseUlongId(UserId);
             return await EditDoc(entity, (int)id.id);
         }
-        #endregion ss
+        #endregion Public operations
     }
 }
