@@ -86,11 +86,9 @@ namespace RENRILIO.Favourites.Services
         {
             if (Pat.birthdate.HasValue)
             {
-                var td = Pat.birthdate.Value;
-                var Year = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                Year = Year.AddMilliseconds(td);
+                var birthDate = new System.DateTime(1970, 1, 1, 0, 0, 0, 0).AddMilliseconds(Pat.birthdate.Value);
 
-                Pat.name = $"{Pat.lastname} {Pat.firstname} {Pat.patronymic}|{Year.ToString("dd_MM_yyyy")}|{Pat.email}";
+                Pat.name = $"{Pat.lastname} {Pat.firstname} {Pat.patronymic}|{birthDate.ToString("dd_MM_yyyy")}|{Pat.email}";
             }
             else
             {
@@ -114,7 +112,7 @@ namespace RENRILIO.Favourites.Services
 
             ful.Result = patient;
 
-            var req = new UMKBCoreAPI.Models.Api.Requests.RequestModeling()
+            var req = new RequestModeling()
             {
                 Mode = 1,
                 Cache = true,
@@ -122,13 +120,8 @@ namespace RENRILIO.Favourites.Services
             };
             var Number = 0;
 
-            uint[] doctorIdUnits = new uint[2];
-            uint[] userIdUnits = new uint[2];
-
-
-
-            doctorIdUnits = GetLibId(doctorId);
-            userIdUnits = GetLibId(userId);
+            uint[] doctorIdUnits = GetLibId(doctorId);
+            uint[] userIdUnits = GetLibId(userId);
             FieldsUMKB Pat = new FieldsUMKB()
             {
                 Lib = 119,
@@ -168,13 +161,10 @@ namespace RENRILIO.Favourites.Services
             // рождение
             if (patient.birthdate.HasValue)
             {
-                var q = patient.birthdate.Value;
-
-                var Year = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                Year = Year.AddMilliseconds(q);
-                var bd = Pat.CrChildDate(Year, "date_birth");
+                var birthDate = new System.DateTime(1970, 1, 1, 0, 0, 0, 0).AddMilliseconds(patient.birthdate.Value);
+                var bd = Pat.CrChildDate(birthDate, "date_birth");
                 req.Modeling.Add(bd);
-                patient.name = $"{patient.lastname} {patient.firstname} {patient.patronymic}|{Year.ToString("dd_MM_yyyy")}|{patient.email}";
+                patient.name = $"{patient.lastname} {patient.firstname} {patient.patronymic}|{birthDate.ToString("dd_MM_yyyy")}|{patient.email}";
             }
             else
             {
@@ -188,7 +178,7 @@ namespace RENRILIO.Favourites.Services
 
             if (clinicId.HasValue && clinicId.Value != 0)
             {
-                var q = UMKBCoreAPI.Assistance.IdConverter.ParseUlongId(clinicId.Value);
+                var q = IdConverter.ParseUlongId(clinicId.Value);
                 req.Modeling.Add(Pat.BelAddInverse(q.id, null, q.lib, 97, 9113, ref Number));
             }
             var name = Pat.CrChildName(patient.name, "name", "ru");
@@ -222,7 +212,7 @@ namespace RENRILIO.Favourites.Services
             }
             if (patient.snils is not null && patient.snils != string.Empty)
             {
-                var snils = Pat.AddNewVarcharTo(patient.snils ?? "", null, "snils", 119);
+                var snils = Pat.AddNewVarcharTo(patient.snils, null, "snils", 119);
                 req.Modeling.Add(snils);
             }
 
@@ -233,7 +223,7 @@ namespace RENRILIO.Favourites.Services
 
             if (red.Result != null && red.Result.Logs != null)
             {
-                var par = red.Result.Logs.Find(x => { return x.Lib == 119; });
+                var par = red.Result.Logs.Find(x => x.Lib == 119);
 
                 var Id = "";
                 if (par != null && par.Id != 0 && par.Lib != 0)
@@ -263,7 +253,7 @@ namespace RENRILIO.Favourites.Services
         {
             FavouritesResult<Patient> ful = new FavouritesResult<Patient>();
 
-            var req = new UMKBCoreAPI.Models.Api.Requests.RequestModeling()
+            var req = new RequestModeling()
             {
                 Modeling = new List<FieldsUMKB>()
             };
@@ -295,9 +285,8 @@ namespace RENRILIO.Favourites.Services
 
             if (patient.birthdate.HasValue)
             {
-                var Year = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
-                Year = Year.AddMilliseconds(patient.birthdate.Value);
-                req.Modeling.Add(ModelingHelper.DateCreateStrong(Year.ToString("yyyy-MM-dd HH:mm:ss"), "date_birth", lib, id.ToString(), "add", 3));
+                var birthDate = new System.DateTime(1970, 1, 1, 0, 0, 0, 0).AddMilliseconds(patient.birthdate.Value);
+                req.Modeling.Add(ModelingHelper.DateCreateStrong(birthDate.ToString("yyyy-MM-dd HH:mm:ss"), "date_birth", lib, id.ToString(), "add", 3));
             }
 
             if (!string.IsNullOrEmpty(patient.snils))
@@ -358,10 +347,9 @@ namespace RENRILIO.Favourites.Services
 
                 if (doctor.diploms != null)
                 {
-                    var diploms = (List<string>)doctor.diploms;
-                    if (diploms.Count > 0)
+                    if (doctor.diploms.Count > 0)
                     {
-                        foreach (var item in diploms)
+                        foreach (var item in doctor.diploms)
                         {
                             if (item != null ) { req.Modeling.Add(MakeSat("diploms", item, id, 120)); }
                         }
@@ -370,10 +358,9 @@ namespace RENRILIO.Favourites.Services
 
                 if (doctor.licenses != null)
                 {
-                    var licenses = (List<string>)doctor.licenses;
-                    if (licenses.Count > 0)
+                    if (doctor.licenses.Count > 0)
                     {
-                        foreach (var item in licenses)
+                        foreach (var item in doctor.licenses)
                         {
                             if (item != null) { req.Modeling.Add(MakeSat("licenses", item, id, 120)); }
                         }
@@ -382,10 +369,9 @@ namespace RENRILIO.Favourites.Services
 
                 if (doctor.emails != null)
                 {
-                    var emails = (List<string>)doctor.emails;
-                    if (emails.Count > 0)
+                    if (doctor.emails.Count > 0)
                     {
-                        foreach (var item in emails)
+                        foreach (var item in doctor.emails)
                         {
                             if (item != null) { req.Modeling.Add(MakeSat("emails", item, id, 120)); }
                         }
@@ -394,10 +380,9 @@ namespace RENRILIO.Favourites.Services
 
                 if (doctor.phone != null)
                 {
-                    var phones = (List<string>)doctor.phone;
-                    if (phones.Count > 0)
+                    if (doctor.phone.Count > 0)
                     {
-                        foreach (var item in phones)
+                        foreach (var item in doctor.phone)
                         {
                             if (item != null) { req.Modeling.Add(MakeSat("phone", item, id, 120)); }
                         }
@@ -563,8 +548,7 @@ namespace RENRILIO.Favourites.Services
                             }
 
                             var red = await umkbAsync.Modeling(req);
-                            var q = red.Result.Logs.Find(x => x.Lib == 119).Id.ToString();
-                            Cr.PatientId = q;
+                            Cr.PatientId = red.Result.Logs.Find(x => x.Lib == 119).Id.ToString();
 
                             if (Cr.creator == null && Cr.creatorsCode != null)
                             {
@@ -644,8 +628,7 @@ namespace RENRILIO.Favourites.Services
                     }
 
                     var red = await umkbAsync.Modeling(req);
-                    var q = red.Result.Logs.Find(x => x.Lib == 119).Id.ToString();
-                    Cr.PatientId = q;
+                    Cr.PatientId = red.Result.Logs.Find(x => x.Lib == 119).Id.ToString();
                     if (Cr.creator == null && Cr.creatorsCode != null)
                     {
                         Cr.creator = red.Result.Logs.Find(x => x.Lib == 120).Id.ToString();
@@ -682,7 +665,7 @@ namespace RENRILIO.Favourites.Services
         /// </summary>
         public async Task<IResult<Patient>> UpdatePatient(Patient entity, ulong UserId)
         {
-            var id = UMKBCoreAPI.Assistance.IdConverter.ParseUlongId(UserId);
+            var id = IdConverter.ParseUlongId(UserId);
             return await RenamePatient(entity, (int)id.id, true);
         }
 
@@ -691,7 +674,7 @@ namespace RENRILIO.Favourites.Services
         /// </summary>
         public async Task<IResult<Doctor>> UpdateDoctor(Doctor entity, ulong UserId)
         {
-            var id = UMKBCoreAPI.Assistance.IdConverter.ParseUlongId(UserId);
+            var id = IdConverter.ParseUlongId(UserId);
             return await EditDoc(entity, (int)id.id);
         }
         #endregion Public operations
