@@ -28,7 +28,7 @@ namespace RENRILIO.Favourites.Services
         /// <summary>
         /// Словарь для сопоставления полей реквеста с именами атрибутов 
         /// </summary>
-        private static ImmutableDictionary<string, (string Model, string field, int UMKBActionMode)> FSelector = new Dictionary<string, (string Model, string field, int UMKBActionMode)>()
+        private static ImmutableDictionary<string, (string Model, string field, int UMKBActionMode)> FieldSelector = new Dictionary<string, (string Model, string field, int UMKBActionMode)>()
         {
             {"fio",("varchar","full_name", 3)},
             {"fname",("varchar","firstName", 3)},
@@ -46,7 +46,7 @@ namespace RENRILIO.Favourites.Services
         {
             var x = new FieldsUMKB();
 
-            if (FSelector.TryGetValue(name, out var q))
+            if (FieldSelector.TryGetValue(name, out var q))
             {
                 x.Mode = q.UMKBActionMode;
                 x.Value = value;
@@ -108,9 +108,9 @@ namespace RENRILIO.Favourites.Services
         private async Task<IResult<Patient>> CreatePatient(Patient patient,
                  ulong userId, ulong doctorId, ulong? clinicId, string doctorName)
         {
-            FavouritesResult<Patient> ful = new FavouritesResult<Patient>();
+            FavouritesResult<Patient> result = new FavouritesResult<Patient>();
 
-            ful.Result = patient;
+            result.Result = patient;
 
             var req = new RequestModeling()
             {
@@ -219,7 +219,7 @@ namespace RENRILIO.Favourites.Services
             var red = await umkbAsync.Modeling(req);
 
             var alert = new Alert();
-            ful.Alert = alert;
+            result.Alert = alert;
 
             if (red.Result != null && red.Result.Logs != null)
             {
@@ -246,12 +246,12 @@ namespace RENRILIO.Favourites.Services
                 alert.BadRequest("Some in modelling-core not working: " + red.Result?.Coment, true);
             }
 
-            return ful;
+            return result;
         }
 
         private async Task<IResult<Patient>> RenamePatient(Patient patient, int user, bool rebuildName = true)
         {
-            FavouritesResult<Patient> ful = new FavouritesResult<Patient>();
+            FavouritesResult<Patient> result = new FavouritesResult<Patient>();
 
             var req = new RequestModeling()
             {
@@ -308,10 +308,10 @@ namespace RENRILIO.Favourites.Services
             req.Action = "add";
             var red = await umkbAsync.Modeling(req);
 
-            ful.Alert = red.Alert;
-            ful.Result = patient;
+            result.Alert = red.Alert;
+            result.Result = patient;
 
-            return ful;
+            return result;
         }
 
         /// <summary>Редактировать данные доктора</summary>
@@ -334,9 +334,9 @@ namespace RENRILIO.Favourites.Services
 
             req.Action = "add";
 
-            if (ulong.TryParse(doctor.id, out var tq))
+            if (ulong.TryParse(doctor.id, out var parsedId))
             {
-                var id = (uint)tq;
+                var id = (uint)parsedId;
 
                 if (doctor.fio != null) { req.Modeling.Add(MakeSat("fio", doctor.fio, id, 120)); }
                 if (doctor.fname != null) { req.Modeling.Add(MakeSat("fname", doctor.fname, id, 120)); }
@@ -402,7 +402,7 @@ namespace RENRILIO.Favourites.Services
             }
             var red = await umkbAsync.Modeling(req);
 
-            var ful = new FavouritesResult<Doctor>()
+            var result = new FavouritesResult<Doctor>()
             {
                 Alert = new Alert(),
                 Result = doctor
@@ -412,20 +412,20 @@ namespace RENRILIO.Favourites.Services
             {
                 if (red.Result.TotalError == 0)
                 {
-                    ful.Alert.Ok();
+                    result.Alert.Ok();
                 }
                 else
                 {
 
-                    ful.Alert.InternalError();
+                    result.Alert.InternalError();
                 }
-                ful.Alert.Message = red.Result.Coment;
-                return ful;
+                result.Alert.Message = red.Result.Coment;
+                return result;
             }
             else
             {
-                ful.Alert.InternalError("ModError");
-                return ful;
+                result.Alert.InternalError("ModError");
+                return result;
             }
         }
 
