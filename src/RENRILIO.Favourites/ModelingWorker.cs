@@ -227,7 +227,6 @@ namespace RENRILIO.Favourites.Services
 
                 var Id = "";
                 if (par != null && par.Id != 0 && par.Lib != 0)
-
                 {
                     Id = ((par.Id * 10000) + 119).ToString();
                 }
@@ -542,7 +541,6 @@ namespace RENRILIO.Favourites.Services
                             }
 
                             if (Cr.name != null)
-
                             {
                                 req.Modeling.Add(Pat.CrChildName(Cr.name, "name", "ru"));
                             }
@@ -565,12 +563,10 @@ namespace RENRILIO.Favourites.Services
                         {
                             if (Cr.id != null && GetLibId(Cr.id, out var patientId))
                             {
-                                
-
-                                    Cr.clinic = cliId[1].ToString();
+                                Cr.clinic = cliId[1].ToString();
                                 Cr.id = patientId[1].ToString();
                                 if (Cr.creatorsCode != null && Cr.creatorsCode != string.Empty)
-                                    {
+                                {
                                     FieldsUMKB Emp = new FieldsUMKB()
                                     {
                                         Lib = 120,
@@ -582,25 +578,24 @@ namespace RENRILIO.Favourites.Services
                                     var PatInEmp = Emp.BelAdd(patientId[1], null,(ushort) patientId[0], 97, 9113, ref Number);
                                     req.Modeling.AddRange(new List<FieldsUMKB>() { Emp, EmpInClinic, PatInEmp });
                                     if (Cr.creatorsName != null)
-                                        {
-                                            req.Modeling.Add(Emp.CrChildName(Cr.creatorsName, "name", "ru"));
-                                        }
-
-                                        var red = await umkbAsync.Modeling(req);
-                                        if (Cr.creator == null && Cr.creatorsCode != null)
-                                        {
-                                            Cr.creator = red.Result.Logs.Find(x => x.Lib == 120).Id.ToString();
-                                        }
-                                        if (Cr.clinic == null)
-                                        {
-                                            Cr.clinic = red.Result.Logs.Find(x => x.Lib == 121).Id.ToString();
-                                        }
-                                        return new FavouritesResult<MIS>() { Alert = red.Alert, Result = Cr };
+                                    {
+                                        req.Modeling.Add(Emp.CrChildName(Cr.creatorsName, "name", "ru"));
                                     }
-                                    return new FavouritesResult<MIS>() { Alert = new Alert() { Code = "500", Message = "Make doctor" }, Result = Cr };
+
+                                    var red = await umkbAsync.Modeling(req);
+                                    if (Cr.creator == null && Cr.creatorsCode != null)
+                                    {
+                                        Cr.creator = red.Result.Logs.Find(x => x.Lib == 120).Id.ToString();
+                                    }
+                                    if (Cr.clinic == null)
+                                    {
+                                        Cr.clinic = red.Result.Logs.Find(x => x.Lib == 121).Id.ToString();
+                                    }
+                                    return new FavouritesResult<MIS>() { Alert = red.Alert, Result = Cr };
                                 }
                                 return new FavouritesResult<MIS>() { Alert = new Alert() { Code = "500", Message = "Make doctor" }, Result = Cr };
-                            
+                            }
+                            return new FavouritesResult<MIS>() { Alert = new Alert() { Code = "500", Message = "Make doctor" }, Result = Cr };
                         }
                     }
                     return new FavouritesResult<MIS>() { Alert = new Alert() { Code = "500", Message = "Make doctor" }, Result = Cr };
