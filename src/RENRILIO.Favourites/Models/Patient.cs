@@ -133,7 +133,7 @@ namespace RENRILIO.Favourites.Models
             {
                 if (_labparams == null)
                     _labparams = new();
-                    return _labparams;
+                return _labparams;
             }
             set
             {
@@ -149,8 +149,8 @@ namespace RENRILIO.Favourites.Models
         [BsonElement]
         [BsonIgnoreIfNull]
         public bool genpassport_exist { get; set; }
-		
-		[BsonElement]
+
+        [BsonElement]
         [BsonIgnoreIfNull]
         public List<Concept> disease { get; set; } = new();
 
@@ -161,8 +161,8 @@ namespace RENRILIO.Favourites.Models
         [BsonElement]
         [BsonIgnoreIfNull]
         public List<Concept> allergy { get; set; } = new();
-		
-		[BsonElement]
+
+        [BsonElement]
         [JsonIgnore]
         public Dictionary<string, HashSet<string>> actualproto { get; set; } = new();
 
